@@ -198,7 +198,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			set
 			{
 				profileVM = value;
-				OnPropertyChanged("profileVM");
+				OnPropertyChanged("ProfileVM");
 			}
 		}
 
@@ -624,7 +624,10 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			deviceEventsClient.OnEventSetMappingsChanged -= DeviceEventsClient_OnEventSetMappingsChanged;
 			deviceEventsClient.OnMappingsChanged -= DeviceEventsClient_OnMappingsChanged;
 			ProfileVM.SelectedProfileResetEvent -= ProfileVM_SelectedProfileResetEvent;
-			GameModeVm.UpdateDisableKeys -= GameModeVm_UpdateDisableKeys;
+			if (GameModeVm != null)
+			{
+				GameModeVm.UpdateDisableKeys -= GameModeVm_UpdateDisableKeys;
+			}
 			ApplicationSetting.GetApplicationSettingInstance().PlugedDevices.CollectionChanged -= PlugedDevices_CollectionChanged;
 			if (CustomizeControlDataContext != null)
 			{
@@ -691,6 +694,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			}
 			else
 			{
+				CustomizeControlDataContext.UpdateGroupList(GroupList);
 				CustomizeControlDataContext.OnLoad(IsHyperShift, reloadMapping);
 			}
 			if (OBMDataContext == null)
