@@ -70,7 +70,6 @@ namespace Keyboard.Tests
 			Assert.Equal("Renamed", obm.OBMList.Single().Profile.DeviceProfile.Name);
 
 			TestDevices.Use(103, false);
-			NewProfileViewModel();
 			obm.Load();
 			Assert.Empty(colored);
 		}
