@@ -604,7 +604,6 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
 		/// <summary>
 		/// Releases the child view models and detaches the event handlers attached at load time.
-		/// OnEventAddProfileChanged and the profile-changed event stay subscribed.
 		/// </summary>
 		private void Unloaded(object obj)
 		{
@@ -623,6 +622,8 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			deviceEventsClient.OnEventRenameProfileChanged -= DeviceEventsClient_OnEventRenameProfileChanged;
 			deviceEventsClient.OnEventSetMappingsChanged -= DeviceEventsClient_OnEventSetMappingsChanged;
 			deviceEventsClient.OnMappingsChanged -= DeviceEventsClient_OnMappingsChanged;
+			deviceEventsClient.OnEventAddProfileChanged -= DeviceEventsClient_OnEventAddProfileChanged;
+			ProfileVM.SelectedProfileChangedEvent -= ProfileVM_SelectedProfileChangedEvent;
 			ProfileVM.SelectedProfileResetEvent -= ProfileVM_SelectedProfileResetEvent;
 			if (GameModeVm != null)
 			{
@@ -631,6 +632,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			ApplicationSetting.GetApplicationSettingInstance().PlugedDevices.CollectionChanged -= PlugedDevices_CollectionChanged;
 			if (CustomizeControlDataContext != null)
 			{
+				CustomizeControlDataContext.HideHyperShiftFirstLoadEvent -= HideHypershiftFirstLoadCommandExecute;
 				CustomizeControlDataContext.SaveMappingStarted -= CustomizeControlDataContext_SaveMappingStarted;
 				CustomizeControlDataContext.SaveMappingEnded -= CustomizeControlDataContext_SaveMappingEnded;
 			}
@@ -661,8 +663,8 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
 		private void LoadCustomizeControl(bool reloadMapping = false)
 		{
-			IUtility systemUtility = new Utility();
-			IKeyMappingOBMMacroValidation keyMappingOBMMacroValidation = new KeyMappingOBMMacroValidation();
+			IUtility systemUtility = this.systemUtility ?? new Utility();
+			IKeyMappingOBMMacroValidation keyMappingOBMMacroValidation = iKeyMappingOBMMacroValidation ?? new KeyMappingOBMMacroValidation();
 			IOnBoardMemClient iOnBoardMemClient = new OnBoardMemClient();
 			IAccountsClient iAccountsClient = AccountsClient.Instance();
 			IMacroClient iMacroClient = new MacroClient();
@@ -676,7 +678,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			IDeviceHelper iDeviceHelper = new DeviceInstanceHelper();
 			IProductNameHelper iProductNameHelper = new ProductNameHelperInstance();
 			IKeyAssignmentHelper iKeyAssignmentHelper = new KeyAssignmentHelper();
-			new GamingModeControllerClient();
+			new GamingModeControllerClient().Dispose();
 			new FunctionSwitchClient();
 			// The button file is read again only on the first load or when a mapping reload is
 			// asked for; otherwise the existing groups are reused.
@@ -705,13 +707,15 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			{
 				OBMDataContext.Load();
 			}
-			// The handler is removed before it is added so that repeated loads keep exactly one
-			// subscription. The three customize subscriptions below have no such guard and are
-			// added again on each call.
+			// Each handler is removed before it is added so that repeated loads keep exactly one
+			// subscription.
 			OBMDataContext.GetProfilesAction -= OBMDataContext_GetProfilesAction;
 			OBMDataContext.GetProfilesAction += OBMDataContext_GetProfilesAction;
+			CustomizeControlDataContext.HideHyperShiftFirstLoadEvent -= HideHypershiftFirstLoadCommandExecute;
 			CustomizeControlDataContext.HideHyperShiftFirstLoadEvent += HideHypershiftFirstLoadCommandExecute;
+			CustomizeControlDataContext.SaveMappingStarted -= CustomizeControlDataContext_SaveMappingStarted;
 			CustomizeControlDataContext.SaveMappingStarted += CustomizeControlDataContext_SaveMappingStarted;
+			CustomizeControlDataContext.SaveMappingEnded -= CustomizeControlDataContext_SaveMappingEnded;
 			CustomizeControlDataContext.SaveMappingEnded += CustomizeControlDataContext_SaveMappingEnded;
 			if (KeyboardProperties == null)
 			{
@@ -1015,7 +1019,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 		{
 			List<int> list = new List<int>();
 			IProfileControllerClient iProfileControllerClient = new ProfileControllerClient();
-			IUtility systemUtility = new Utility();
+			IUtility systemUtility = this.systemUtility ?? new Utility();
 			IAccountsClient iAccountsClient = AccountsClient.Instance();
 			ProfileVM = new ProfileViewModel(iProfileControllerClient, iAccountsClient, systemUtility, list, isMacro);
 			ProfileVM.SelectedProfileChangedEvent += ProfileVM_SelectedProfileChangedEvent;
