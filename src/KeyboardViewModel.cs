@@ -464,7 +464,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			// The current device is matched against plugged devices by product ID. On a match it
 			// is replaced with a fresh DeviceInfo built from the plugged entry. This always
 			// returns true, so Initialize never stops early.
-			Device connectedDevice = ApplicationSetting.GetApplicationSettingInstance().PlugedDevices.FirstOrDefault((Device device) => DeviceUtilities.IsDeviceEqualWithProductID(device, (Device)selectedDevice));
+			Device connectedDevice = ApplicationSetting.GetApplicationSettingInstance().PlugedDevices.FirstOrDefault((Device device) => DeviceUtilities.IsDeviceEqualWithProductID(device, selectedDevice));
 			if (connectedDevice != null)
 			{
 				ApplicationSetting.GetApplicationSettingInstance().CurrentDevice = UtilityFunctions.ConvertToDeviceInfo(connectedDevice);
@@ -594,12 +594,12 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
 		private void ConfigureMacrosCommandExecute(object obj)
 		{
-			this.ConfigureMacrosAction?.Invoke();
+			ConfigureMacrosAction?.Invoke();
 		}
 
 		private void ConfigureLightpacsCommandExecute(object obj)
 		{
-			this.ConfigureLightpacsAction?.Invoke();
+			ConfigureLightpacsAction?.Invoke();
 		}
 
 		/// <summary>
@@ -761,11 +761,11 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
 		private void LoadButtonGroupList()
 		{
-			// layout is -1 until Initialize runs. The number is parsed as a LayoutEnum member and
+			// layout is -1 until Initialize runs. The number is taken as a LayoutEnum member and
 			// its name picks the button assignment file, which is resolved two folders up from the
 			// executing assembly and deserialized as a JSON list of groups.
-			LayoutEnum currentLayout = (LayoutEnum)Enum.Parse(typeof(LayoutEnum), layout.ToString());
-			using (StreamReader r = new StreamReader(Path.GetFullPath(Path.Combine(Assembly.GetExecutingAssembly().Location, "..\\..\\")).TrimEnd('\\') + $"/ButtonAssignmentList_{currentLayout.ToString()}.txt"))
+			LayoutEnum currentLayout = (LayoutEnum)layout;
+			using (StreamReader r = new StreamReader(Path.GetFullPath(Path.Combine(Assembly.GetExecutingAssembly().Location, "..\\..\\")).TrimEnd('\\') + $"/ButtonAssignmentList_{currentLayout}.txt"))
 			{
 				List<GroupModel> items = JsonConvert.DeserializeObject<List<GroupModel>>(r.ReadToEnd());
 				GroupList = new ObservableCollection<GroupModel>(items);
@@ -875,8 +875,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			{
 				return false;
 			}
-			bool checkingResult = CustomizeControlDataContext.CheckForAssignmentChanges(false, true);
-			return !checkingResult;
+			return !CustomizeControlDataContext.CheckForAssignmentChanges(false, true);
 		}
 
 		private void DeviceEventsClient_OnProfileChanged(Device device, Guid guid)
@@ -913,8 +912,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 				return;
 			}
 			ProfileVM.ReloadProfiles();
-			ProfileControllerClient profileControllerClient = new ProfileControllerClient();
-			Profile activeProfile = profileControllerClient.GetActiveProfileByDeviceHandle(device.Handle);
+			Profile activeProfile = new ProfileControllerClient().GetActiveProfileByDeviceHandle(device.Handle);
 			NewDeviceProfile newProfile = ProfileVM.ProfileList.FirstOrDefault((NewDeviceProfile t) => t.DeviceProfile.ProfileId == activeProfile.ProfileId);
 			if (newProfile == null)
 			{
@@ -929,9 +927,9 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			// device; an Add uses NewItems and every other action uses OldItems. If that device
 			// matches the current one by product ID, the page leaves for the dashboard and the
 			// assignment refresh below is skipped.
-			Device device = (e.Action == NotifyCollectionChangedAction.Add) ? ((Device)e.NewItems[0]) : ((Device)e.OldItems[0]);
+			Device device = e.Action == NotifyCollectionChangedAction.Add ? (Device)e.NewItems[0] : (Device)e.OldItems[0];
 			DeviceInfo currentDevice = ApplicationSetting.GetApplicationSettingInstance().CurrentDevice;
-			if (DeviceUtilities.IsDeviceEqualWithProductID(device, (Device)currentDevice))
+			if (DeviceUtilities.IsDeviceEqualWithProductID(device, currentDevice))
 			{
 				NavigateToSynapseDashboard();
 				return;
@@ -1017,11 +1015,10 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
 		private void LoadProfileControls(bool isMacro = false)
 		{
-			List<int> list = new List<int>();
 			IProfileControllerClient iProfileControllerClient = new ProfileControllerClient();
 			IUtility systemUtility = this.systemUtility ?? new Utility();
 			IAccountsClient iAccountsClient = AccountsClient.Instance();
-			ProfileVM = new ProfileViewModel(iProfileControllerClient, iAccountsClient, systemUtility, list, isMacro);
+			ProfileVM = new ProfileViewModel(iProfileControllerClient, iAccountsClient, systemUtility, new List<int>(), isMacro);
 			ProfileVM.SelectedProfileChangedEvent += ProfileVM_SelectedProfileChangedEvent;
 			ProfileVM.SelectedProfileResetEvent += ProfileVM_SelectedProfileResetEvent;
 		}
@@ -1082,7 +1079,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 		{
 			// The command parameter is taken as the panel grid; a non-Grid parameter leaves
 			// obmGrid null, and the toggle then changes only the flag.
-			obmGrid = (obj as Grid);
+			obmGrid = obj as Grid;
 			OBMPanelVisible = !OBMPanelVisible;
 		}
 
@@ -1142,12 +1139,12 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			// wins.
 			Application.Current.Dispatcher.Invoke(delegate
 			{
-				MemoryIconPath = (Application.Current.TryFindResource("solidBatteryFill") as Brush);
+				MemoryIconPath = Application.Current.TryFindResource("solidBatteryFill") as Brush;
 				foreach (NewOBMModel obm in obmList)
 				{
 					// The comparison uses the selected profile's ID, so a selected profile must be
 					// present whenever slots are colored.
-					if (!(obm.Profile.DeviceProfile.ProfileId != ProfileVM.SelectedProfile.DeviceProfile.ProfileId) && obm.Index != 0)
+					if (obm.Profile.DeviceProfile.ProfileId == ProfileVM.SelectedProfile.DeviceProfile.ProfileId && obm.Index != 0)
 					{
 						MemoryIconPath = new SolidColorBrush((Color)ColorConverter.ConvertFromString(UtilityFunctions.onBoardMemSlotColors[obm.Index - 1]));
 					}
