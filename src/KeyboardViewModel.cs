@@ -329,7 +329,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			{
 				obmPanelVisible = value;
 				OnPropertyChanged("OBMPanelVisible");
-				OBMPanelVIsibilityChanged();
+				OBMPanelVisibilityChanged();
 			}
 		}
 
@@ -701,7 +701,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			}
 			if (OBMDataContext == null)
 			{
-				OBMDataContext = new NewOBMViewModel(SetOBMMColor, iOnBoardMemClient, iAccountsClient, systemUtility, iMacroClient, iMappingClient);
+				OBMDataContext = new NewOBMViewModel(SetOBMColor, iOnBoardMemClient, iAccountsClient, systemUtility, iMacroClient, iMappingClient);
 			}
 			else
 			{
@@ -733,8 +733,8 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			{
 				deviceEventsClient = DeviceEventsClient.getInstance();
 				gamingModeControllerClient = new GamingModeControllerClient();
-				GameModeAssembler gameModeAssember = new GameModeAssembler(gamingModeControllerClient, UtilityFunctions.ConvertToDeviceInfo(ApplicationSetting.GetApplicationSettingInstance().CurrentDevice), deviceEventsClient, ApplicationSetting.GetApplicationSettingInstance().ActiveProfile);
-				GameModeVm = new GameModeVm(gameModeAssember);
+				GameModeAssembler gameModeAssembler = new GameModeAssembler(gamingModeControllerClient, UtilityFunctions.ConvertToDeviceInfo(ApplicationSetting.GetApplicationSettingInstance().CurrentDevice), deviceEventsClient, ApplicationSetting.GetApplicationSettingInstance().ActiveProfile);
+				GameModeVm = new GameModeVm(gameModeAssembler);
 				GameModeVm.AppsKeyVisibility = true;
 				GameModeVm.UpdateDisableKeys += GameModeVm_UpdateDisableKeys;
 			}
@@ -765,9 +765,9 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			// its name picks the button assignment file, which is resolved two folders up from the
 			// executing assembly and deserialized as a JSON list of groups.
 			LayoutEnum currentLayout = (LayoutEnum)layout;
-			using (StreamReader r = new StreamReader(Path.GetFullPath(Path.Combine(Assembly.GetExecutingAssembly().Location, "..\\..\\")).TrimEnd('\\') + $"/ButtonAssignmentList_{currentLayout}.txt"))
+			using (StreamReader reader = new StreamReader(Path.GetFullPath(Path.Combine(Assembly.GetExecutingAssembly().Location, "..\\..\\")).TrimEnd('\\') + $"/ButtonAssignmentList_{currentLayout}.txt"))
 			{
-				List<GroupModel> items = JsonConvert.DeserializeObject<List<GroupModel>>(r.ReadToEnd());
+				List<GroupModel> items = JsonConvert.DeserializeObject<List<GroupModel>>(reader.ReadToEnd());
 				GroupList = new ObservableCollection<GroupModel>(items);
 			}
 			UpdateHiddenButtons();
@@ -1025,15 +1025,15 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 
 		private void ProfileVM_SelectedProfileResetEvent(NewDeviceProfile selectedProfile, bool isProfileReset)
 		{
-			SetProfileOnRedetOrDelete(selectedProfile, isProfileReset);
+			SetProfileOnResetOrDelete(selectedProfile, isProfileReset);
 		}
 
 		private void ProfileVM_SelectedProfileChangedEvent(NewDeviceProfile selectedProfile, bool isProfileDeleted)
 		{
-			SetProfileOnRedetOrDelete(selectedProfile, isProfileDeleted);
+			SetProfileOnResetOrDelete(selectedProfile, isProfileDeleted);
 		}
 
-		private void SetProfileOnRedetOrDelete(NewDeviceProfile selectedProfile, bool isActionSuccess)
+		private void SetProfileOnResetOrDelete(NewDeviceProfile selectedProfile, bool isActionSuccess)
 		{
 			// A profile whose DeviceProfile is null still counts. A profile whose DeviceProfile
 			// has an empty name is ignored.
@@ -1083,45 +1083,45 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			OBMPanelVisible = !OBMPanelVisible;
 		}
 
-		private void OBMPanelVIsibilityChanged()
+		private void OBMPanelVisibilityChanged()
 		{
 			// Nothing animates until the toggle command has been given the grid; the close command
 			// alone only flips the flag.
 			if (obmGrid != null)
 			{
-				DoubleAnimation t;
+				DoubleAnimation animation;
 				if (OBMPanelVisible)
 				{
 					// The panel width animates between 0 and 270 over half a second in both
 					// directions; only From and To are swapped. An ElasticEase with zero
 					// oscillations gives an overshoot-free ease out.
-					t = new DoubleAnimation();
-					t.BeginTime = TimeSpan.FromSeconds(0.0);
-					t.Duration = TimeSpan.FromSeconds(0.5);
-					t.From = 0.0;
-					t.To = 270.0;
-					t.EasingFunction = new ElasticEase
+					animation = new DoubleAnimation();
+					animation.BeginTime = TimeSpan.FromSeconds(0.0);
+					animation.Duration = TimeSpan.FromSeconds(0.5);
+					animation.From = 0.0;
+					animation.To = 270.0;
+					animation.EasingFunction = new ElasticEase
 					{
 						EasingMode = EasingMode.EaseOut,
 						Oscillations = 0,
 						Springiness = 3.0
 					};
-					obmGrid.BeginAnimation(FrameworkElement.WidthProperty, t);
+					obmGrid.BeginAnimation(FrameworkElement.WidthProperty, animation);
 				}
 				else
 				{
-					t = new DoubleAnimation();
-					t.BeginTime = TimeSpan.FromSeconds(0.0);
-					t.Duration = TimeSpan.FromSeconds(0.5);
-					t.From = 270.0;
-					t.To = 0.0;
-					t.EasingFunction = new ElasticEase
+					animation = new DoubleAnimation();
+					animation.BeginTime = TimeSpan.FromSeconds(0.0);
+					animation.Duration = TimeSpan.FromSeconds(0.5);
+					animation.From = 270.0;
+					animation.To = 0.0;
+					animation.EasingFunction = new ElasticEase
 					{
 						EasingMode = EasingMode.EaseOut,
 						Oscillations = 0,
 						Springiness = 3.0
 					};
-					obmGrid.BeginAnimation(FrameworkElement.WidthProperty, t);
+					obmGrid.BeginAnimation(FrameworkElement.WidthProperty, animation);
 				}
 			}
 		}
@@ -1131,7 +1131,7 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 			OBMPanelVisible = false;
 		}
 
-		private void SetOBMMColor(List<NewOBMModel> obmList)
+		private void SetOBMColor(List<NewOBMModel> obmList)
 		{
 			// The icon brush is first reset to the default fill. Then, for each slot that holds
 			// the selected profile, it takes the color at Index - 1. Index 0 is skipped, so an
