@@ -839,10 +839,10 @@ namespace Ixtelin.Synapse3.KeyboardViewModel
 					ButtonInfoModel button = group.ButtonList.FirstOrDefault((ButtonInfoModel t) => !string.IsNullOrEmpty(t.HID) && Convert.ToInt32(t.HID) == 6);
 					if (button != null)
 					{
-						// The HID 6 button is hidden and relabelled only for layout 12 in
+						// The HID 6 button is hidden and relabelled only for the compact layout in
 						// hypershift; otherwise it is shown again with the keyboard assignment
 						// type.
-						if (IsHyperShift && layout == 12)
+						if (IsHyperShift && layout == (int)LayoutEnum.Compact)
 						{
 							button.IsHidden = true;
 							button.AssignmentKey = UtilityFunctions.GetLocalizedValue("assignmentTypeKeyboard");
